@@ -206,8 +206,8 @@ namespace Fennelia.SocialPlatforms.Steam
                     return _encryptedAppTicketAsync; // return the same async
                 
                 _encryptedAppTicketAsync = new Async<(bool, byte[], uint)>();
-                var comCallSteam = SteamUser.RequestEncryptedAppTicket(null, 0);
-                _onEncryptedAppTicketResponseCallResult.Set(comCallSteam);
+                var steamApiCall = SteamUser.RequestEncryptedAppTicket(null, 0);
+                _onEncryptedAppTicketResponseCallResult.Set(steamApiCall);
                 return _encryptedAppTicketAsync;
             }
             else
