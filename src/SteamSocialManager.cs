@@ -167,7 +167,7 @@ namespace Fennelia.SocialPlatforms.Steam
                         // hex, so the bytes {0x0A, 0xFF} become "0AFF".
                         var hexEncodedTicket = BitConverter.ToString(encryptedTicket).Replace("-", "");
                         _epicWrapper.LoginExternal(LoginCredentialType.ExternalAuth, ExternalCredentialType.SteamAppTicket, hexEncodedTicket)
-                            .Wait(success => linkAsync.Complete(success));
+                            .Wait(loginSucceeded => linkAsync.Complete(loginSucceeded));
                     }
                     else
                     {
